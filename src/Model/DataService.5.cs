@@ -1,0 +1,78 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Security.Cryptography;
+using System.Windows;
+using Ashita.Utilities;
+using Ashita.ViewModel;
+using Newtonsoft.Json;
+
+namespace Ashita.Model
+{
+    public partial class DataService : IDataService
+    {
+        public void CheckUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback)
+        {
+            var w = new BackgroundWorker();
+            w.DoWork += (sender, e) =>
+            {
+                try
+                {
+                    System.Collections.Generic.List<UpdateFile> files = new System.Collections.Generic.List<UpdateFile>();
+
+                    if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates")))
+                        Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates"));
+
+                    using (WebClient c = new WebClient())
+                    {
+                        c.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
+
+                        Globals.m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
+
+                        dynamic update = JsonConvert.DeserializeObject(Globals.m_UpdateJson);
+
+                        c.DownloadFile(update.projects.ashita.launcher.launcher.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json"));
+
+                        dynamic launcher = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json")));
+
+                        foreach (dynamic u in launcher.files)
+                        {
+                            if (((string)u.name).ToLower() == ".gitignore")
+                                continue;
+
+                            UpdateFile file = new UpdateFile();
+                            file.FileName = u.name;
+                            file.LocalFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", Path.GetFileName((string)u.path.Value) ?? "");
+                            file.LocalChecksum = "";
+                            file.RemoteFile = string.Format("{0}/{1}", launcher.project_path, u.path);
+                            file.RemoteChecksum = u.hash;
+
+                            if (File.Exists(string.Format("{0}{1}", AppDomain.CurrentDomain.BaseDirectory, u.path)))
+                            {
+                                using (var s = new BufferedStream(File.OpenRead(string.Format("{0}{1}", AppDomain.CurrentDomain.BaseDirectory, u.path)), 1024 * 1024 * 50))
+                                {
+                                    var hash = System.Security.Cryptography.MD5.Create().ComputeHash(s);
+                                    file.LocalChecksum = string.Join("", hash.Select(x => x.ToString("x2")));
+                                }
+                            }
+
+                            if (!String.Equals(file.LocalChecksum, file.RemoteChecksum))
+                            {
+                                files.Add(file);
+                            }
+                        }
+
+                    }
+                    callback(files, null);
+                }
+                catch (Exception ex)
+                {
+                    callback(null, ex);
+                }
+            };
+            w.RunWorkerAsync();
+        }
+    }
+}

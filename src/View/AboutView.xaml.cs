@@ -1,0 +1,15 @@
+/*
+ * Code-behind for the about view; it only loads its XAML.
+ */
+using System.Windows.Controls;
+
+namespace Ashita.View
+{
+    public partial class AboutView : UserControl
+    {
+        public AboutView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
