@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Windows;
-using Ashita.Utilities;
 using Ashita.ViewModel;
 using Newtonsoft.Json;
 
@@ -29,9 +28,9 @@ namespace Ashita.Model
                     {
                         c.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
 
-                        Globals.m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
+                        m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
 
-                        dynamic update = JsonConvert.DeserializeObject(Globals.m_UpdateJson);
+                        dynamic update = JsonConvert.DeserializeObject(m_UpdateJson);
 
                         c.DownloadFile(update.projects.ashita.launcher.launcher.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json"));
 

@@ -9,5 +9,12 @@ namespace Ashita.Model
     public interface IDataService
     {
         void CheckUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void CheckUpdates(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void GetPluginsList(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
+        void GetInstalledPlugins(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
+        void GetPluginFiles(Plugin plugin, Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void GetAddonsList(Action<System.Collections.Generic.List<Addon>, Exception> callback);
+        void GetAddonFiles(Addon addon, Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void GetConfigurations(Action<System.Collections.Generic.List<Configuration>, Exception> callback);
     }
 }

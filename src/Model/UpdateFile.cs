@@ -27,5 +27,10 @@ namespace Ashita.Model
             get { return Get<string>("RemoteChecksum"); }
             set { Set("RemoteChecksum", value); }
         }
+        public bool Updated
+        {
+            get { return Get<bool>("Updated"); }
+            set { Set("Updated", value); }
+        }
     }
 }

@@ -3,7 +3,7 @@
  * The properties then expose them for XAML bindings.
  */
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Ashita.ViewModel
 {
