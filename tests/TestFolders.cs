@@ -33,7 +33,7 @@ namespace Launcher.Tests
 
         public void Dispose()
         {
-            foreach (var folder in new[] { "updates", "Plugins", "Config", "Scripts", "core" })
+            foreach (var folder in new[] { "updates", "Plugins", "Config", "Scripts", "core", "system" })
                 if (Directory.Exists(Path.Combine(Base, folder)))
                     Directory.Delete(Path.Combine(Base, folder), true);
         }

@@ -104,6 +104,40 @@ namespace Launcher.Tests
         }
 
         [Fact]
+        public void SystemFileListAppliesPendingReplacement()
+        {
+            // This list's paths rely on the base folder ending with a separator, as the program's does.
+            var domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = Base + Path.DirectorySeparatorChar });
+            try { domain.DoCallBack(ApplyPendingReplacement); }
+            finally { AppDomain.Unload(domain); }
+        }
+
+        private static void ApplyPendingReplacement()
+        {
+            using (var server = new UpdateServer())
+            {
+                server.Files["/update.json"] = JsonConvert.SerializeObject(new
+                {
+                    projects = new { ashita = new { core = new { ashitav2 = new { json = Host + "/core.json" } } } },
+                    path = Host + "/files",
+                    files = new[] { new { name = "core.dll", path = "/system/core.dll", hash = Md5("new"), alt_path = new[] { "system;system" } } },
+                    alt_download = new Dictionary<string, string> { { "/system/core.dll", Host + "/Ashita/system/core.dll" } }
+                });
+                server.Files["/core.json"] = JsonConvert.SerializeObject(Manifest());
+                var local = Write("system/core.dll", "old");
+                Write("system/core.dll.new", "new");
+                var service = new DataService();
+                Await(service.CheckUpdates);
+
+                Assert.Empty(Await(service.GetUpdateFiles));
+                Assert.Equal("new", File.ReadAllText(local));
+                Assert.False(File.Exists(local + ".new"));
+                // An error inside the worker reaches the callback: this list has no launcher entry.
+                Assert.Throws<AggregateException>(() => Await(service.GetLauncherUpdate));
+            }
+        }
+
+        [Fact]
         public void DownloadTaskWritesTheFileAndItsProgress()
         {
             using (var server = new UpdateServer())

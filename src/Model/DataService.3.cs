@@ -93,7 +93,7 @@ namespace Ashita.Model
                 }
 
                 // Download the update filelist..
-                var downloader = new WebClient();
+                using var downloader = new WebClient();
                 downloader.DownloadFile(plugin.UpdateFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", fileName));
                 dynamic json = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", fileName)));
 
@@ -200,7 +200,7 @@ namespace Ashita.Model
                             if (uf.LocalFile.EndsWith(".exe") || uf.LocalFile.EndsWith(".dll"))
                             {
                                 var path = uf.LocalFile;
-                                foreach (var s in (f.alt_path as string[]))
+                                foreach (var s in f.alt_path.ToObject<string[]>())
                                 {
                                     path = path.Replace((string)s.Split(';')[1], (string)s.Split(';')[0]);
                                 }
@@ -210,13 +210,15 @@ namespace Ashita.Model
                                     IsInsideFolder(AppDomain.CurrentDomain.BaseDirectory, path) &&
                                     IsInsideFolder(AppDomain.CurrentDomain.BaseDirectory, path.Replace(".new", "")))
                                 {
-                                    var split = json.alt_download[(string)f.path].Replace('/', '\\').Split(new string[] { "\\Ashita\\" }, StringSplitOptions.RemoveEmptyEntries)[1];
+                                    var split = ((string)json.alt_download[(string)f.path]).Replace('/', '\\').Split(new string[] { "\\Ashita\\" }, StringSplitOptions.RemoveEmptyEntries)[1];
                                     using (var stream = new BufferedStream(File.OpenRead(path), 1024 * 1024 * 50))
                                     {
                                         var sha = new MD5CryptoServiceProvider();
                                         var checksum = sha.ComputeHash(stream);
                                         if (string.Equals(string.Join("", checksum.Select(x => x.ToString("x2"))), uf.RemoteChecksum))
                                         {
+                                            stream.Close();
+                                            File.Delete(path.Replace(".new", ""));
                                             File.Move(path, path.Replace(".new", ""));
                                             uf.LocalChecksum = uf.RemoteChecksum;
                                             uf.Updated = true;
@@ -237,6 +239,7 @@ namespace Ashita.Model
                     // Callback execution..
                     callback(updateFiles, null);
                 };
+                bw.RunWorkerCompleted += (sender, e) => { if (e.Error != null) callback(null, e.Error); };
                 bw.RunWorkerAsync();
             }
             catch (Exception exception)
@@ -302,6 +305,7 @@ namespace Ashita.Model
                     // Callback execution..
                     callback(updateFiles, null);
                 };
+                bw.RunWorkerCompleted += (sender, e) => { if (e.Error != null) callback(null, e.Error); };
                 bw.RunWorkerAsync();
             }
             catch (Exception exception)

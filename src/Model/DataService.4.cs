@@ -21,7 +21,7 @@ namespace Ashita.Model {
                     }
 
                     // Download the latest update.json
-                    var client = new WebClient();
+                    using var client = new WebClient();
                     client.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
                     m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
                     dynamic updateFile = JsonConvert.DeserializeObject(m_UpdateJson);

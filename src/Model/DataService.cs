@@ -73,7 +73,7 @@ namespace Ashita.Model
                 }
 
                 // Download addon file..
-                var client = new WebClient();
+                using var client = new WebClient();
                 client.DownloadFile(addon.UpdateFile, Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", installationFile));
 
                 // Parse the downloaded addon manifest..

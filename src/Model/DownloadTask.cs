@@ -57,6 +57,7 @@ namespace Ashita.Model
 
             if (response == null || response.StatusCode != HttpStatusCode.OK)
             {
+                source?.Close();
                 return;
             }
 
