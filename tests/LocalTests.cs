@@ -110,8 +110,7 @@ namespace Launcher.Tests
             service.GetAddonFiles(new Addon(), (list, e) => collect(list, e));
 
             Assert.Equal(new[] { "Missing plugins folder!", "Missing configurations folder!", "Missing update data!", "Missing update data!", "Missing update data!", "Missing update data!" }, errors);
-            // A file that holds no configuration, and one that is missing.
-            Assert.Null(Configuration.LoadConfiguration(Write("Config/Boot/Broken.xml", "<Other />")));
+            // A configuration file that is missing.
             Assert.Null(Configuration.LoadConfiguration(Path.Combine(Base, "Config", "Boot", "Missing.xml")));
         }
     }

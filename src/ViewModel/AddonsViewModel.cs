@@ -30,7 +30,7 @@ namespace Ashita.ViewModel
             this.m_DataService.GetAddonFiles(addon, (v, e) =>
             {
                 if (e != null) return;
-                vml.MainWindow.StartAddonDownload(v);
+                vml.MainWindow.StartDownload(v);
                 addon.Installed = true;
             });
         }

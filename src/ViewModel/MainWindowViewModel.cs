@@ -87,7 +87,7 @@ namespace Ashita.ViewModel
         /// <summary>
         /// Downloads the files one after another on a worker thread, then calls completed.
         /// </summary>
-        private void StartDownload(List<UpdateFile> files, Action completed)
+        public void StartDownload(List<UpdateFile> files, Action completed = null)
         {
             this.IsUpdating = true;
 
@@ -111,11 +111,6 @@ namespace Ashita.ViewModel
         }
 
         public void StartPluginDownload(List<UpdateFile> files)
-        {
-            this.StartDownload(files, null);
-        }
-
-        public void StartAddonDownload(List<UpdateFile> files)
         {
             this.StartDownload(files, null);
         }
