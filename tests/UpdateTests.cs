@@ -60,7 +60,7 @@ namespace Launcher.Tests
                     new { name = "missing.dll", path = "/core/missing.dll", hash = Md5("x") },
                     new { name = ".gitignore", path = "/.gitignore", hash = "" }));
 
-                var files = Await(new DataService().CheckUpdates);
+                var files = Await(new DataService().CheckCoreUpdates);
 
                 Assert.Equal(new[] { "missing.dll", "stale.dll" }, files.Select(f => f.FileName).OrderBy(n => n));
                 var stale = files.Single(f => f.FileName == "stale.dll");
@@ -76,7 +76,7 @@ namespace Launcher.Tests
             {
                 ServeUpdateList(server, Manifest(new { name = "evil.dll", path = "/../evil.dll", hash = "x" }));
 
-                var error = Assert.Throws<AggregateException>(() => Await(new DataService().CheckUpdates));
+                var error = Assert.Throws<AggregateException>(() => Await(new DataService().CheckCoreUpdates));
                 Assert.IsType<InvalidDataException>(error.InnerException);
             }
         }
@@ -91,7 +91,7 @@ namespace Launcher.Tests
                     new { name = "Launcher.exe", path = "/Launcher.exe", hash = Md5("new") }));
 
                 var service = new DataService();
-                var files = Await(service.CheckUpdate);
+                var files = Await(service.CheckLauncherUpdate);
 
                 var file = Assert.Single(files);
                 Assert.Equal(Path.Combine(Base, "updates", "Launcher.exe"), file.LocalFile);
@@ -127,7 +127,7 @@ namespace Launcher.Tests
                 var local = Write("system/core.dll", "old");
                 Write("system/core.dll.new", "new");
                 var service = new DataService();
-                Await(service.CheckUpdates);
+                Await(service.CheckCoreUpdates);
 
                 Assert.Empty(Await(service.GetUpdateFiles));
                 Assert.Equal("new", File.ReadAllText(local));
@@ -169,7 +169,7 @@ namespace Launcher.Tests
                     new { name = "Alpha.dll", path = "/release/plugins/Alpha.dll", hash = Md5("x") },
                     new { name = "README.md", path = "/README.md", hash = Md5("y") }));
                 var service = new DataService();
-                Await(service.CheckUpdates);
+                Await(service.CheckCoreUpdates);
 
                 List<Plugin> plugins = null;
                 service.GetPluginsList((list, e) => plugins = list);
@@ -201,7 +201,7 @@ namespace Launcher.Tests
                 });
                 Directory.CreateDirectory(Path.Combine(Base, "Scripts", "addons", "timers"));
                 var service = new DataService();
-                Await(service.CheckUpdates);
+                Await(service.CheckCoreUpdates);
 
                 List<Addon> addons = null;
                 service.GetAddonsList((list, e) => addons = list);
@@ -234,7 +234,7 @@ namespace Launcher.Tests
                     files = new[] { new { name = "a.lua", path = "/a.lua", hash = "x" } }
                 });
                 var service = new DataService();
-                Await(service.CheckUpdates);
+                Await(service.CheckCoreUpdates);
                 List<Addon> addons = null;
                 service.GetAddonsList((list, e) => addons = list);
 

@@ -10,7 +10,7 @@ using System.Security.Cryptography;
 
 namespace Ashita.Model {
     public partial class DataService : IDataService {
-        public void CheckUpdates(Action<List<UpdateFile>, Exception> callback) {
+        public void CheckCoreUpdates(Action<List<UpdateFile>, Exception> callback) {
             var bw = new BackgroundWorker();
             bw.DoWork += ((sender, e) => {
                 try {

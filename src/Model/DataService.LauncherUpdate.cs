@@ -12,7 +12,7 @@ namespace Ashita.Model
 {
     public partial class DataService : IDataService
     {
-        public void CheckUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback)
+        public void CheckLauncherUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback)
         {
             var w = new BackgroundWorker();
             w.DoWork += (sender, e) =>

@@ -8,8 +8,8 @@ namespace Ashita.Model
     /// </summary>
     public interface IDataService
     {
-        void CheckUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
-        void CheckUpdates(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void CheckLauncherUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
+        void CheckCoreUpdates(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
         void GetPluginsList(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
         void GetInstalledPlugins(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
         void GetPluginFiles(Plugin plugin, Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);

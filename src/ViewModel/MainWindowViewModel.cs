@@ -30,7 +30,7 @@ namespace Ashita.ViewModel
             }
 
             this.IsUpdating = true;
-            this.m_DataService.CheckUpdate((files, e) =>
+            this.m_DataService.CheckLauncherUpdate((files, e) =>
             {
                 if (e != null)
                 {
@@ -49,7 +49,7 @@ namespace Ashita.ViewModel
         /// </summary>
         private void CheckCore()
         {
-            this.m_DataService.CheckUpdates((files, e) =>
+            this.m_DataService.CheckCoreUpdates((files, e) =>
             {
                 if (e != null)
                 {
