@@ -1,38 +1,37 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
-using System.Windows;
-using Ashita.ViewModel;
 using Newtonsoft.Json;
 
 namespace Ashita.Model
 {
     public partial class DataService : IDataService
     {
-        public void CheckLauncherUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback)
+        public void CheckLauncherUpdate(Action<List<UpdateFile>, Exception> callback)
         {
-            var w = new BackgroundWorker();
-            w.DoWork += (sender, e) =>
+            var worker = new BackgroundWorker();
+            worker.DoWork += (sender, e) =>
             {
                 try
                 {
-                    System.Collections.Generic.List<UpdateFile> files = new System.Collections.Generic.List<UpdateFile>();
+                    var files = new List<UpdateFile>();
 
                     if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates")))
                         Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates"));
 
-                    using (WebClient c = new WebClient())
+                    using (var client = new WebClient())
                     {
-                        c.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
+                        client.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
 
                         m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
 
                         dynamic update = JsonConvert.DeserializeObject(m_UpdateJson);
 
-                        c.DownloadFile(update.projects.ashita.launcher.launcher.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json"));
+                        client.DownloadFile(update.projects.ashita.launcher.launcher.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json"));
 
                         dynamic launcher = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "launcher.json")));
 
@@ -52,7 +51,7 @@ namespace Ashita.Model
                             {
                                 using (var s = new BufferedStream(File.OpenRead(string.Format("{0}{1}", AppDomain.CurrentDomain.BaseDirectory, u.path)), 1024 * 1024 * 50))
                                 {
-                                    var hash = System.Security.Cryptography.MD5.Create().ComputeHash(s);
+                                    var hash = MD5.Create().ComputeHash(s);
                                     file.LocalChecksum = string.Join("", hash.Select(x => x.ToString("x2")));
                                 }
                             }
@@ -71,7 +70,7 @@ namespace Ashita.Model
                     callback(null, ex);
                 }
             };
-            w.RunWorkerAsync();
+            worker.RunWorkerAsync();
         }
     }
 }

@@ -1,5 +1,5 @@
-using Ashita.ViewModel;
 using System;
+using System.Collections.Generic;
 
 namespace Ashita.Model
 {
@@ -8,13 +8,13 @@ namespace Ashita.Model
     /// </summary>
     public interface IDataService
     {
-        void CheckLauncherUpdate(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
-        void CheckCoreUpdates(Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
-        void GetPluginsList(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
-        void GetInstalledPlugins(Action<System.Collections.Generic.List<Plugin>, Exception> callback);
-        void GetPluginFiles(Plugin plugin, Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
-        void GetAddonsList(Action<System.Collections.Generic.List<Addon>, Exception> callback);
-        void GetAddonFiles(Addon addon, Action<System.Collections.Generic.List<UpdateFile>, Exception> callback);
-        void GetConfigurations(Action<System.Collections.Generic.List<Configuration>, Exception> callback);
+        void CheckLauncherUpdate(Action<List<UpdateFile>, Exception> callback);
+        void CheckCoreUpdates(Action<List<UpdateFile>, Exception> callback);
+        void GetPluginsList(Action<List<Plugin>, Exception> callback);
+        void GetInstalledPlugins(Action<List<Plugin>, Exception> callback);
+        void GetPluginFiles(Plugin plugin, Action<List<UpdateFile>, Exception> callback);
+        void GetAddonsList(Action<List<Addon>, Exception> callback);
+        void GetAddonFiles(Addon addon, Action<List<UpdateFile>, Exception> callback);
+        void GetConfigurations(Action<List<Configuration>, Exception> callback);
     }
 }
