@@ -14,7 +14,7 @@ namespace Ashita.Model {
             var bw = new BackgroundWorker();
             bw.DoWork += ((sender, e) => {
                 try {
-                    var outdated_files = new List<UpdateFile>();
+                    var outdatedFiles = new List<UpdateFile>();
 
                     if (!Directory.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates"))) {
                         Directory.CreateDirectory(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates"));
@@ -24,8 +24,8 @@ namespace Ashita.Model {
                     using var client = new WebClient();
                     client.DownloadFile("http://updates.example/update.json", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
                     m_UpdateJson = File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "update.json"));
-                    dynamic updateFile = JsonConvert.DeserializeObject(m_UpdateJson);
-                    client.DownloadFile(updateFile.projects.ashita.core.ashitav2.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "core.json"));
+                    dynamic update = JsonConvert.DeserializeObject(m_UpdateJson);
+                    client.DownloadFile(update.projects.ashita.core.ashitav2.json.ToString(), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "core.json"));
 
                     // Read in our newly downloaded 'core.json' ..
                     dynamic newJson = JsonConvert.DeserializeObject(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "updates", "core.json")));
@@ -50,9 +50,9 @@ namespace Ashita.Model {
                             }
                         }
                         if (string.Equals(newFile.LocalChecksum, newFile.RemoteChecksum)) continue;
-                        outdated_files.Add(newFile);
+                        outdatedFiles.Add(newFile);
                     }
-                    callback(outdated_files, null);
+                    callback(outdatedFiles, null);
                 } catch (Exception exc) {
                     callback(null, exc);
                 }

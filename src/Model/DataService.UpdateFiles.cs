@@ -110,7 +110,7 @@ namespace Ashita.Model
                     var f = new UpdateFile
                     {
                         FileName = file.name,
-                        LocalFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "") + ((string)file.path).Remove(0, 8),
+                        LocalFile = AppDomain.CurrentDomain.BaseDirectory + ((string)file.path).Remove(0, 8),
                         LocalChecksum = "",
                         RemoteFile = string.Format("{0}/{1}", json.project_path, file.path),
                         RemoteChecksum = file.hash
@@ -125,8 +125,8 @@ namespace Ashita.Model
                     {
                         using (var stream = new BufferedStream(File.OpenRead(f.LocalFile), 1024 * 1024 * 50))
                         {
-                            var sha = MD5.Create();
-                            var checksum = sha.ComputeHash(stream);
+                            var md5 = MD5.Create();
+                            var checksum = md5.ComputeHash(stream);
                             f.LocalChecksum = string.Join("", checksum.Select(x => x.ToString("x2")));
                         }
                     }
@@ -176,7 +176,7 @@ namespace Ashita.Model
                         var uf = new UpdateFile
                             {
                                 FileName = f.name,
-                                LocalFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "") + ((string)f.path).Remove(0, 1),
+                                LocalFile = AppDomain.CurrentDomain.BaseDirectory + ((string)f.path).Remove(0, 1),
                                 LocalChecksum = "",
                                 RemoteFile = string.Format("{0}/{1}", json.path, (string)f.path),
                                 RemoteChecksum = f.hash
@@ -191,8 +191,8 @@ namespace Ashita.Model
                         {
                             using (var stream = new BufferedStream(File.OpenRead(uf.LocalFile), 1024 * 1024 * 50))
                             {
-                                var sha = new MD5CryptoServiceProvider();
-                                var checksum = sha.ComputeHash(stream);
+                                var md5 = new MD5CryptoServiceProvider();
+                                var checksum = md5.ComputeHash(stream);
                                 uf.LocalChecksum = string.Join("", checksum.Select(x => x.ToString("x2")));
                             }
 
@@ -213,8 +213,8 @@ namespace Ashita.Model
                                     var split = ((string)json.alt_download[(string)f.path]).Replace('/', '\\').Split(new string[] { "\\Ashita\\" }, StringSplitOptions.RemoveEmptyEntries)[1];
                                     using (var stream = new BufferedStream(File.OpenRead(path), 1024 * 1024 * 50))
                                     {
-                                        var sha = new MD5CryptoServiceProvider();
-                                        var checksum = sha.ComputeHash(stream);
+                                        var md5 = new MD5CryptoServiceProvider();
+                                        var checksum = md5.ComputeHash(stream);
                                         if (string.Equals(string.Join("", checksum.Select(x => x.ToString("x2"))), uf.RemoteChecksum))
                                         {
                                             stream.Close();
@@ -288,8 +288,8 @@ namespace Ashita.Model
                         {
                             using (var stream = new BufferedStream(File.OpenRead(uf.LocalFile), 1024 * 1024 * 50))
                             {
-                                var Sha = new MD5CryptoServiceProvider();
-                                var checksum = Sha.ComputeHash(stream);
+                                var md5 = new MD5CryptoServiceProvider();
+                                var checksum = md5.ComputeHash(stream);
                                 uf.LocalChecksum = string.Join("", checksum.Select(x => x.ToString("x2")));
                             }
                         }
