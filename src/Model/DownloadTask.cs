@@ -62,12 +62,12 @@ namespace Ashita.Model
             }
 
             // Download the file..
-            var client = response.GetResponseStream();
+            var stream = response.GetResponseStream();
 
-            if (client == null)
+            if (stream == null)
                 return;
 
-            using (client)
+            using (stream)
             {
                 // Set our progress indicators..
                 Progress = 0;
@@ -81,14 +81,14 @@ namespace Ashita.Model
                 // Prepare the file for writing..
                 using (var writer = File.Open(Download.LocalFile, FileMode.Create))
                 {
-                    var buffer = new Byte[1024];
-                    var bread = 0;
+                    var buffer = new byte[1024];
+                    var bytesRead = 0;
                     var total = 0;
 
-                    while ((bread = client.Read(buffer, 0, 1024)) > 0)
+                    while ((bytesRead = stream.Read(buffer, 0, buffer.Length)) > 0)
                     {
-                        writer.Write(buffer, 0, bread);
-                        total += bread;
+                        writer.Write(buffer, 0, bytesRead);
+                        total += bytesRead;
                         Progress = total / 1024f;
                     }
                 }

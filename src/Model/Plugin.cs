@@ -27,7 +27,7 @@ namespace Ashita.Model
         public bool IsValid()
         {
             // Initialize the DLL..
-            var handle = new IntPtr();
+            var handle = IntPtr.Zero;
 
             try
             {
@@ -63,20 +63,20 @@ namespace Ashita.Model
                 // Fetch the plugin data information..
                 var dlg = Marshal.GetDelegateForFunctionPointer(createPluginDataP, typeof (CreatePluginData)) as CreatePluginData;
                 dlg(lpPtr);
-                var port = (PluginData)Marshal.PtrToStructure(lpPtr, typeof(PluginData));
+                var pluginData = (PluginData)Marshal.PtrToStructure(lpPtr, typeof(PluginData));
                 Marshal.FreeHGlobal(lpPtr);
                 
-                if (string.IsNullOrEmpty(port.Name))
+                if (string.IsNullOrEmpty(pluginData.Name))
                 {
                     return false;
                 }
 
                 // Set our values..
-                Name = port.Name;
-                Author = port.Author;
-                InterfaceVersion = port.InterfaceVersion;
-                PluginVersion = port.PluginVersion;
-                Priority = port.Priority;
+                Name = pluginData.Name;
+                Author = pluginData.Author;
+                InterfaceVersion = pluginData.InterfaceVersion;
+                PluginVersion = pluginData.PluginVersion;
+                Priority = pluginData.Priority;
 
                 // Fetch our md5 checksum..
                 using (var md5 = MD5.Create())
