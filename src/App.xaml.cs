@@ -158,7 +158,7 @@ namespace Ashita
         /// </summary>
         private static Assembly CurrentDomainOnAssemblyResolve(object sender, ResolveEventArgs args)
         {
-            var objExecutingAssemblies = Assembly.GetExecutingAssembly();
+            var executingAssembly = Assembly.GetExecutingAssembly();
 
             // Make sure we don't die at a comma
             var strDllName = args.Name.Contains(",") ? args.Name.Substring(0, args.Name.IndexOf(",", StringComparison.InvariantCultureIgnoreCase)) : args.Name.Replace(".dll", "");
@@ -166,7 +166,7 @@ namespace Ashita
             if (strDllName.ToLower().EndsWith(".resources")) return null;
 
             // Get the namespace
-            object thisApp = objExecutingAssemblies.GetName().Name;
+            var thisApp = executingAssembly.GetName().Name;
             var strResources = string.Format("{0}.Embedded.{1}.dll", thisApp, new AssemblyName(args.Name).Name);
 
             using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(strResources))

@@ -38,10 +38,9 @@ namespace Ashita.ViewModel
             // The locator is taken from the application resources so that the shared main window
             // view model can be reached. If any step in this chain is missing, the install ends
             // silently.
-            var vml = Application.Current.FindResource("ViewModelLocator");
-            if (!(vml is ViewModelLocator)) return;
+            if (!(Application.Current.FindResource("ViewModelLocator") is ViewModelLocator vml)) return;
 
-            var plugins = ((ViewModelLocator) vml).MainWindow.Plugins;
+            var plugins = vml.MainWindow.Plugins;
             if (plugins == null) return;
 
             // Names must match exactly and with the same case. If names repeat, the first match is
@@ -53,7 +52,7 @@ namespace Ashita.ViewModel
             {
                 // On an error nothing is downloaded and Installed keeps its previous value.
                 if (e != null) return;
-                ((ViewModelLocator) vml).MainWindow.StartPluginDownload(v);
+                vml.MainWindow.StartPluginDownload(v);
                 plugin.Installed = true;
             });
         }
